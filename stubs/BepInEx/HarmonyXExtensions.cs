@@ -1,0 +1,10 @@
+// Stand-in for HarmonyX's UnpatchSelf (BepInEx ships HarmonyX), handed on to Lib.Harmony.
+namespace HarmonyLib;
+
+public static class HarmonyXExtensions
+{
+    public static void UnpatchSelf(this Harmony harmony)
+    {
+        harmony.UnpatchAll(harmony.Id);
+    }
+}
