@@ -1,6 +1,4 @@
-using System;
 using HarmonyLib;
-using UnityEngine;
 
 namespace ExampleCallMethodMod;
 
