@@ -30,8 +30,7 @@ public static class GhostHeightPatch
 
             ApplyRadius(GameAccess.Ghost(__instance).GetComponent<TerrainOp>());
 
-            var selectedOp = GameAccess.Pieces(__instance).GetSelectedPiece()?.GetComponent<TerrainOp>();
-            ApplyRadius(selectedOp);
+            ApplyRadius(GameAccess.Pieces(__instance).GetSelectedPiece()?.GetComponent<TerrainOp>());
 
             ApplyGhostVisualScale(GameAccess.Ghost(__instance));
         }

@@ -202,7 +202,7 @@ public static class ZNetScenePatch
         var normals = new List<Vector3>();
         var triangles = new List<int>();
 
-        var top = vertices.Count;
+        var topCenter = vertices.Count;
         vertices.Add(new Vector3(0f, 0.5f, 0f));
         normals.Add(Vector3.up);
 
@@ -238,7 +238,6 @@ public static class ZNetScenePatch
 
         for (var i = 0; i < CylinderSegments; i++)
         {
-            var topCenter = top;
             var currentRim = topRing + i;
             var nextRim = topRing + i + 1;
             triangles.Add(topCenter);
