@@ -135,7 +135,7 @@ public static class PlayerInputPatch
             return;
         }
 
-        var localized = new System.Collections.Generic.Dictionary<string, string>
+        var pieceTokens = new System.Collections.Generic.Dictionary<string, string>
         {
             { Mod.LevelPieceName, ModLoc.RoundPieceToken },
             { Mod.LevelPieceSquareName, ModLoc.SquarePieceToken }
@@ -147,7 +147,7 @@ public static class PlayerInputPatch
         {
             foreach (var prefab in table.m_pieces)
             {
-                if (prefab == null || !localized.TryGetValue(prefab.name, out var token))
+                if (prefab == null || !pieceTokens.TryGetValue(prefab.name, out var token))
                 {
                     continue;
                 }

@@ -161,9 +161,9 @@ public static class ZNetScenePatch
     {
         var radius = 0f;
 
-        foreach (var rendererFilter in root.GetComponentsInChildren<MeshFilter>(true))
+        foreach (var meshFilter in root.GetComponentsInChildren<MeshFilter>(true))
         {
-            var mesh = rendererFilter.sharedMesh;
+            var mesh = meshFilter.sharedMesh;
 
             if (mesh == null)
             {
@@ -171,7 +171,7 @@ public static class ZNetScenePatch
             }
 
             var bounds = mesh.bounds;
-            var lossy = rendererFilter.transform.lossyScale;
+            var lossy = meshFilter.transform.lossyScale;
             radius = Mathf.Max(radius, bounds.extents.x * Mathf.Abs(lossy.x), bounds.extents.z * Mathf.Abs(lossy.z));
         }
 
